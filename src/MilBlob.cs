@@ -52,7 +52,9 @@ namespace mjMILUtility
                 // becomes 2.
                 if (nowId != (int)(ary_id[i] + 0.5))
                 {
-                    idEndIdx = i - 1;
+                    // The element that changed the id is examined again for the next run, so a
+                    // last run of one element is closed too.
+                    idEndIdx = --i;
                 }
                 else
                 {
@@ -104,7 +106,7 @@ namespace mjMILUtility
             {
                 if (nowId != (int)(ary_id[i] + 0.5))
                 {
-                    idEndIdx = i - 1;
+                    idEndIdx = --i;
                 }
                 else
                 {

@@ -35,5 +35,16 @@ namespace mjMILUtility.Tests
             Assert.Equal(new PointF(1.7f, 0), pointsF[0][0]);
             Assert.Equal(3, pointsF[1].Length);
         }
+
+        [Fact]
+        public void SplitChainCodesKeepsALastBlobOfOnePoint()
+        {
+            double[] x = { 10, 11, 20 }, y = { 5, 6, 7 }, id = { 1, 1, 2 };
+
+            Assert.Equal(new[] { new[] { new Point(10, 5), new Point(11, 6) }, new[] { new Point(20, 7) } },
+                MilBlob.BlobSpliteChainCodes(x, y, id));
+            Assert.Equal(new[] { new[] { new PointF(10, 5), new PointF(11, 6) }, new[] { new PointF(20, 7) } },
+                MilBlob.BlobSpliteChainCodesF(x, y, id));
+        }
     }
 }
