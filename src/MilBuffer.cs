@@ -260,12 +260,8 @@ namespace mjMILUtility
             MIL_ID srcMilImg = MIL.M_NULL;
 
             // MbufCreate2d wraps the bitmap memory without copying, so the bitmap pixels
-            // themselves are changed below.
-            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 1L, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, MIL.M_DEFAULT, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
-
-            // The bitmap is unlocked before the wrapper is used; the loop below still writes
-            // through the bitmap's address.
-            bitmap.UnlockBits(srcBmpData);
+            // themselves are changed below. The pitch is the bitmap stride in pixels.
+            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 1L, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride * 8L, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
 
             MilImageData milImgDatav = new MilImageData(srcMilImg);
             // Height times pitch covers every packed byte, padding included, so the whole bitmap
@@ -276,14 +272,21 @@ namespace mjMILUtility
                 byte* wp = (byte*)milImgDatav.Scan0;
                 for (int i = 0; i < DataLens; i++)
                 {
-                    // Reverses each byte in place, so the caller's bitmap stays bit-reversed after
-                    // the call.
+                    // Reverses each byte in place; they are reversed back once the clone is made.
                     wp[i] = BitReverse(wp[i]);
                 }
             }
             // The clone owns its own memory; only then is the wrapper over the bitmap freed.
             MIL_ID milCloneImg = CloneImage1(srcMilImg);
+            unsafe
+            {
+                byte* wp = (byte*)milImgDatav.Scan0;
+                // Leaves the caller's bitmap as it was.
+                for (int i = 0; i < DataLens; i++)
+                    wp[i] = BitReverse(wp[i]);
+            }
             MIL.MbufFree(srcMilImg);
+            bitmap.UnlockBits(srcBmpData);
             return milCloneImg;
         }
         /// <summary>
@@ -302,13 +305,13 @@ namespace mjMILUtility
             // The bitmap stride is passed as the pitch, so padded rows are read correctly; the
             // format is assumed to be 8bpp.
             MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 8, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
-            bitmap.UnlockBits(srcBmpData);
 
             //2. Clone 傳出去的影像
             MIL_ID milCloneImg = CloneImage8(srcMilImg);
 
             // Freeing the wrapper leaves the bitmap memory untouched; only the clone survives.
             MIL.MbufFree(srcMilImg);
+            bitmap.UnlockBits(srcBmpData);
 
             return milCloneImg;
         }

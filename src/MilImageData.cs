@@ -82,6 +82,7 @@ namespace mjMILUtility
             // On a null id the earlier values are kept, not reset.
             if (mil_img != MIL.M_NULL)
             {
+                this.MILImage = mil_img;
                 this.Scan0 = MilBuffer.GetImageIntPtr(mil_img);
                 this.Stride = MilBuffer.GetImagePitch(mil_img);
                 // Nonzero for a binary child that starts inside a byte; Scan0 then points at the

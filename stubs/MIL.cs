@@ -257,7 +257,8 @@ namespace Matrox.MatroxImagingLibrary
             if (ControlFlag != M_HOST_ADDRESS || Address == 0)
                 throw new MILException("Only a host address can be wrapped.");
 
-            BufIdPtr = AllocBuffer(SysId, 1, SizeX, SizeY, Type, Pitch, Address);
+            // The pitch is given in pixels; the buffer keeps it in bytes.
+            BufIdPtr = AllocBuffer(SysId, 1, SizeX, SizeY, Type, Pitch == M_DEFAULT ? Pitch : Pitch * Type / 8, Address);
         }
 
         public static MIL_ID MbufChild2d(MIL_ID ParentBufId, long OffX, long OffY, long SizeX, long SizeY, MIL_ID ChildBufIdPtr)

@@ -79,6 +79,13 @@ namespace mjMILUtility.Tests
                 // Bands keep the bitmap's byte order: blue, green, red.
                 Assert.Equal(new[] { 30, 20, 10 }, new[] { Pixel(colorImg, 9, 1, 0), Pixel(colorImg, 9, 1, 1), Pixel(colorImg, 9, 1, 2) });
                 Assert.Equal(0, Pixel(colorImg, 8, 1, 2));
+
+                // The caller's bitmap keeps its own bit order.
+                monoData = mono.LockBits(new Rectangle(0, 0, 10, 2), ImageLockMode.ReadOnly, mono.PixelFormat);
+                byte[] after = new byte[bits.Length];
+                Marshal.Copy(monoData.Scan0, after, 0, after.Length);
+                mono.UnlockBits(monoData);
+                Assert.Equal(bits, after);
             }
         }
 
@@ -154,6 +161,10 @@ namespace mjMILUtility.Tests
             Assert.Equal(Size.Empty, MilBuffer.GetImageSize(MIL.M_NULL));
             data.Update(MIL.M_NULL);
             Assert.Equal(new object[] { 5, 3, 16 }, new object[] { data.Width, data.Height, data.Stride });
+
+            MIL_ID gray = MilBuffer.AllocImage8(new Size(2, 2));
+            data.Update(gray);
+            Assert.Equal(new object[] { gray, 2, 1 }, new object[] { data.MILImage, data.Width, data.Band });
         }
 
         [Fact]
