@@ -263,13 +263,13 @@ namespace mjMILUtility
             // themselves are changed below. The pitch is the bitmap stride in pixels.
             MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 1L, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride * 8L, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
 
-            MilImageData milImgDatav = new MilImageData(srcMilImg);
+            MilImageData milImgData = new MilImageData(srcMilImg);
             // Height times pitch covers every packed byte, padding included, so the whole bitmap
             // area is reversed.
-            int DataLens = milImgDatav.Height * milImgDatav.Stride;
+            int DataLens = milImgData.Height * milImgData.Stride;
             unsafe
             {
-                byte* wp = (byte*)milImgDatav.Scan0;
+                byte* wp = (byte*)milImgData.Scan0;
                 for (int i = 0; i < DataLens; i++)
                 {
                     // Reverses each byte in place; they are reversed back once the clone is made.
@@ -280,7 +280,7 @@ namespace mjMILUtility
             MIL_ID milCloneImg = CloneImage1(srcMilImg);
             unsafe
             {
-                byte* wp = (byte*)milImgDatav.Scan0;
+                byte* wp = (byte*)milImgData.Scan0;
                 // Leaves the caller's bitmap as it was.
                 for (int i = 0; i < DataLens; i++)
                     wp[i] = BitReverse(wp[i]);
@@ -354,8 +354,8 @@ namespace mjMILUtility
             // other formats read the wrong bytes.
             BitmapData srcBmpData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, bitmap.PixelFormat);
             // The destination is cleared and has M_PROC through the Size overload.
-            MIL_ID srcBufImg = MilBuffer.AllocImage24(bitmap.Size);
-            MilImageData milImgData = new MilImageData(srcBufImg);
+            MIL_ID dstBufImg = MilBuffer.AllocImage24(bitmap.Size);
+            MilImageData milImgData = new MilImageData(dstBufImg);
             int colorChannel= 3;
             //2. 進行影像資料複製
             int milRgbDataSize = 3;
@@ -389,7 +389,7 @@ namespace mjMILUtility
             }
             bitmap.UnlockBits(srcBmpData);
 
-            return srcBufImg;
+            return dstBufImg;
         }
         /// <summary>
         /// 產生 Image buffer
