@@ -261,7 +261,7 @@ namespace mjMILUtility
 
             // MbufCreate2d wraps the bitmap memory without copying, so the bitmap pixels
             // themselves are changed below. The pitch is the bitmap stride in pixels.
-            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 1L, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride * 8L, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
+            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 1L, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride * 8L, (ulong)srcBmpData.Scan0, ref srcMilImg);
 
             MilImageData milImgData = new MilImageData(srcMilImg);
             // Height times pitch covers every packed byte, padding included, so the whole bitmap
@@ -304,7 +304,7 @@ namespace mjMILUtility
             MIL_ID srcMilImg = MIL.M_NULL;
             // The bitmap stride is passed as the pitch, so padded rows are read correctly; the
             // format is assumed to be 8bpp.
-            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 8, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride, (ulong)(long)srcBmpData.Scan0, ref srcMilImg);
+            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 8, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, srcBmpData.Stride, (ulong)srcBmpData.Scan0, ref srcMilImg);
 
             //2. Clone 傳出去的影像
             MIL_ID milCloneImg = CloneImage8(srcMilImg);
@@ -328,7 +328,7 @@ namespace mjMILUtility
             MIL_ID srcMilImg = new MIL_ID();
             // The caller's memory must stay valid until the clone is made, and pitch must be at
             // least width bytes.
-            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 8, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, pitch, (ulong)(long)img_ptr, ref srcMilImg);
+            MIL.MbufCreate2d(MIL.M_DEFAULT_HOST, width, height, 8, MIL.M_IMAGE + MIL.M_PROC, MIL.M_HOST_ADDRESS, pitch, (ulong)img_ptr, ref srcMilImg);
 
             //2. Clone 傳出去的影像
             MIL_ID milCloneImg = CloneImage8(srcMilImg);
