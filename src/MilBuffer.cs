@@ -402,8 +402,7 @@ namespace mjMILUtility
         /// <returns> 回傳 Image buffer 的識別碼 </returns>
         public static MIL_ID AllocImage24(int width, int height, bool proc, bool clean_buffer, int clean_value)
         {
-            // An extra attribute bit is added to the image attribute here; it is kept as it
-            // stands.
+            // An extra attribute bit is added to the image attribute here.
             long attribute = MIL.M_IMAGE + 131072;
 
             if (proc)

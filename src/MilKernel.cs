@@ -25,10 +25,9 @@ namespace mjMILUtility
 
             //(1) 隨系統產生所需預期之總記憶體
             MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, MIL.M_PRINT_ENABLE);
-            // A second error setting is applied after print-enable; the raw value is kept as it
-            // stands.
+            // A second error setting is applied after print-enable.
             MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, 11);
-            // A raw multiprocessing control with a constant value is passed to the default
+            // A multiprocessing control with a constant value is passed to the default
             // application.
             MIL.MappControlMp(MIL.M_DEFAULT, 15128L, MIL.M_DEFAULT, -9999, (ulong[])null);
             //(2) 系統建置--------------------------------------------------------------
